@@ -109,12 +109,20 @@ namespace IDN_Viewer
 			f.Close();
 			f.Dispose();
 
+			// .ipn files hold the stream LZ4-compressed behind a length prefix
+			if (Path.GetExtension(_filename).ToLower() == ".ipn")
+			{
+				buf = LZ4Uncompress(buf);
+			}
+
 			// PNG start
 			if (buf[0] == 137 && buf[1] == 80 && buf[2] == 78 && buf[3] == 71)
 			{
 				Stream si = null;
 				si = new MemoryStream(buf);
 				_bmp = new Bitmap(si);
+				_width = _bmp.Width;
+				_height = _bmp.Height;
 			}
 			else
 			{

@@ -269,8 +269,9 @@ namespace ImageDither
 					}
 
 					
-							// Size is an estimate; the array is trimmed to i before writing.
-							int imalloc = 10 + ColorIndexes.Count * 4 + UsedColors.Count * 4;
+							// Size is an upper bound: in the int range a run's length takes at most 7
+							// bytes and its index 5. The array is trimmed to i before writing.
+							int imalloc = 10 + ColorIndexes.Count * 4 + UsedColors.Count * 12;
 							byte[] arr = new byte[imalloc];
 
 
@@ -450,6 +451,8 @@ namespace ImageDither
 
 				int k = 0;
 				int r = -1;
+				// Power of the digit written last; the powers skipped below it get zero digits.
+				int le = 0;
 				while (zahl > maxi - 1)
 				{
 					int e = 1;
@@ -459,12 +462,23 @@ namespace ImageDither
 						p = (int)Math.Floor((double)p / (double)(maxi - 1));
 						e++;
 					}
+					for (; le > e + 1; le--)
+					{
+						b[k++] = 0;
+						r++;
+					}
+					le = e;
 					b[k++] = (byte)p;
 					r++;
 
 					int q = (int)Math.Pow((maxi-1), e);
 
 					zahl -= p * q;
+				}
+				for (; le > 1; le--)
+				{
+					b[k++] = 0;
+					r++;
 				}
 				b[k] = (byte)zahl;
 				r++;
