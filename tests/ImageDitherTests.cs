@@ -19,6 +19,9 @@ namespace Tests
 			{
 				Assert.Equal(new DirectoryInfo(dir).FullName, Drop(form, dir));
 				Assert.Equal("", Drop(form, file));
+				// Go with the field left empty does nothing
+				Forms.Raise(form.Controls["button1"], "OnClick", EventArgs.Empty);
+				Assert.False(form.IsDisposed);
 			}
 		}
 

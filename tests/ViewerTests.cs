@@ -12,15 +12,22 @@ namespace Tests
 		[Fact]
 		public void ShowsAPngAndTheWheelZoomsDownToAQuarter()
 		{
-			string png = Path.Combine(Forms.NewFolder(), "a.png");
+			string dir = Forms.NewFolder();
+			string png = Path.Combine(dir, "a.png");
 			using (Bitmap bmp = new Bitmap(64, 48))
 			{
 				bmp.SetPixel(3, 5, Color.Red);
 				bmp.Save(png, ImageFormat.Png);
 			}
+			// Under Mono the log "c:\Read.txt" is a file of that name in the working folder; a folder
+			// standing there keeps it from being written, as missing rights do
+			Directory.CreateDirectory(Path.Combine(dir, "c:\\Read.txt"));
+			string cwd = Environment.CurrentDirectory;
 			using (IDN_Viewer.Form1 form = new IDN_Viewer.Form1(png))
 			{
+				Environment.CurrentDirectory = dir;
 				form.Show();
+				Environment.CurrentDirectory = cwd;
 				Bitmap shown = (Bitmap)Forms.Field(form, "_bmp");
 				Assert.Equal(new Size(64, 48), shown.Size);
 				Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(3, 5).ToArgb());
@@ -33,9 +40,6 @@ namespace Tests
 				}
 				Assert.Equal(0.25, (double)Forms.Field(form, "zoom"), 6);
 			}
-			// The PNG path leaves the viewer's log open; its handle goes with the finalizer.
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
 		}
 	}
 }

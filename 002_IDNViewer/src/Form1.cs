@@ -97,7 +97,16 @@ namespace IDN_Viewer
 			this.DoubleBuffered = true;
 			this.ResizeRedraw = true;
 			
-			StreamWriter swr = new StreamWriter("c:\\Read.txt", false);
+			StreamWriter swr;
+			try
+			{
+				swr = new StreamWriter("c:\\Read.txt", false);
+			}
+			catch (UnauthorizedAccessException)
+			{
+				// Without write rights there the log goes nowhere; the picture still loads
+				swr = new StreamWriter(Stream.Null);
+			}
 			
 			int cc = 0;
 			
@@ -123,6 +132,8 @@ namespace IDN_Viewer
 				_bmp = new Bitmap(si);
 				_width = _bmp.Width;
 				_height = _bmp.Height;
+
+				swr.Close();
 			}
 			else
 			{
@@ -271,6 +282,7 @@ namespace IDN_Viewer
 				
 				// Convert Bitmap to Image
 				_bmp = new Bitmap(bmp);
+				bmp.Dispose();
 			}
 		}
 
@@ -284,7 +296,11 @@ namespace IDN_Viewer
 			
 			gr.DrawImage(_bmp,zoomrc,bmprc,GraphicsUnit.Pixel);
 			
-			gr.DrawString(_width.ToString() + " x " + _height.ToString() + " pixel", new Font("Arial", 10F), new SolidBrush(Color.Black), new PointF(10, 10F));
+			using (Font font = new Font("Arial", 10F))
+			using (SolidBrush brush = new SolidBrush(Color.Black))
+			{
+				gr.DrawString(_width.ToString() + " x " + _height.ToString() + " pixel", font, brush, new PointF(10, 10F));
+			}
 		}
 		
 

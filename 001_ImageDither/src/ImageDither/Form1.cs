@@ -84,6 +84,11 @@ namespace ImageDither
 			{
 				sDir = txtPfad.Text;
 			}
+			else
+			{
+				// No folder chosen yet, nothing to convert
+				return;
+			}
 
 			DirectoryInfo di = new DirectoryInfo(sDir);
 			foreach (FileInfo fi in di.GetFiles())
@@ -408,8 +413,16 @@ namespace ImageDither
 						if (ext == ".bmp")
 							obitmap2.Save(pfad, System.Drawing.Imaging.ImageFormat.Bmp);
 
+						gr.Dispose();
+						gr2.Dispose();
+						obitmap2.Dispose();
+
 						// Shows the 16-bit image; DoEvents and the pause let it paint before the
-						// next file.
+						// next file. The previous file's image is released first.
+						if (this.BackgroundImage != null)
+						{
+							this.BackgroundImage.Dispose();
+						}
 						this.BackgroundImage = obitmap;
 
 						Application.DoEvents();
