@@ -147,7 +147,7 @@ namespace ImageDither
 								int s_red = spixel.R;
 								int s_green = spixel.G;
 								int s_blue = spixel.B;
-								double s_alpha_r = (double)(s_alpha / 255.0);
+								double s_alpha_r = s_alpha / 255.0;
 								int int_red = (int)(s_red * s_alpha_r) - d_red;
 								int int_green = (int)(s_green * s_alpha_r) - d_green;
 								int int_blue = (int)(s_blue * s_alpha_r) - d_blue;
@@ -324,7 +324,7 @@ namespace ImageDither
 							int c_cnt = 0;
 							int c_pos = 0;
 							int c_sign = 0;
-							int hashagesp = 0;
+							int gespart = 0;
 							foreach (KeyValuePair<int, Used> pair2 in UsedColors)
 							{
 								// Runs of length 1 or 2 share one group byte: 0b010 for length 1
@@ -346,7 +346,7 @@ namespace ImageDither
 									else
 									{
 										c_cnt++;
-										hashagesp++;
+										gespart++;
 										int iinfo = c_sign | c_cnt;
 										arr[c_pos] = (byte)iinfo;
 									}
@@ -364,7 +364,7 @@ namespace ImageDither
 								AddInt(ref arr, ref i, pair2.Value.indexneu, 0b10000000);
 							}
 
-							Debug.WriteLine("> 128: " + comm_over128.ToString() + "  < 128: " + comm_under128.ToString() + "  < 32: " + comm_under32.ToString() + "  siarg: " + siarg_sum.ToString() + " gesp: " + hashagesp.ToString());
+							Debug.WriteLine("> 128: " + comm_over128.ToString() + "  < 128: " + comm_under128.ToString() + "  < 32: " + comm_under32.ToString() + "  siarg: " + siarg_sum.ToString() + " gesp: " + gespart.ToString());
 
 							byte[] arr2 = new byte[i];
 							System.Buffer.BlockCopy(arr, 0, arr2, 0, i);
@@ -372,7 +372,7 @@ namespace ImageDither
 							byte[] arr_comp = LZ4Compress(arr2);
 
 
-							Stream output2 = new ComponentAce.Compression.Libs.zlib.ZOutputStream(9);
+							Stream output2 = new ComponentAce.Compression.Libs.zlib.ZOutputStream(ComponentAce.Compression.Libs.zlib.JZlib.Z_BEST_COMPRESSION);
 							CopyStreamMem(arr2, output2);
 
 						// COMPRESS
@@ -384,20 +384,20 @@ namespace ImageDither
 							{
 								File.Delete(Path.ChangeExtension(pfad, ".ipn"));
 							}
-							BinaryWriter bw1234 = new BinaryWriter(File.OpenWrite(Path.ChangeExtension(pfad, ".ipn")));
-							bw1234.Write(arr_comp, 0, arr_comp.Length);
-							bw1234.Flush();
-							bw1234.Close();
+							BinaryWriter bw = new BinaryWriter(File.OpenWrite(Path.ChangeExtension(pfad, ".ipn")));
+							bw.Write(arr_comp, 0, arr_comp.Length);
+							bw.Flush();
+							bw.Close();
 						} else
 						{
 							if (File.Exists(Path.ChangeExtension(pfad, ".ipu")))
 							{
 								File.Delete(Path.ChangeExtension(pfad, ".ipu"));
 							}
-							BinaryWriter bw1234 = new BinaryWriter(File.OpenWrite(Path.ChangeExtension(pfad, ".ipu")));
-							bw1234.Write(arr2, 0, arr2.Length);
-							bw1234.Flush();
-							bw1234.Close();
+							BinaryWriter bw = new BinaryWriter(File.OpenWrite(Path.ChangeExtension(pfad, ".ipu")));
+							bw.Write(arr2, 0, arr2.Length);
+							bw.Flush();
+							bw.Close();
 
 						}
 
@@ -440,8 +440,8 @@ namespace ImageDither
 
 		public static void CopyStreamMem(byte[] buffer, Stream output)
 		{
-			int bytes_read = buffer.GetLength(0);
-			output.Write(buffer, 0, bytes_read);
+			int len = buffer.GetLength(0);
+			output.Write(buffer, 0, len);
 			output.Flush();
 			
 		}
@@ -497,19 +497,15 @@ namespace ImageDither
 				r++;
 
 
-				int long_bytes2 = 0;
-				
 				for (int z = 0; z <= r; z++)
 				{
 					if (z == r)
 					{
-						bts[t++] = (byte)(b[z]);
-						long_bytes2 += b[z];
+						bts[t++] = b[z];
 					}
 					else
 					{
 						bts[t++] = (byte)(128 + b[z]);
-						long_bytes2 = (long_bytes2 + b[z]) * (maxi - 1);
 					}
 				}
 			}
