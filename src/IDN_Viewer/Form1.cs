@@ -83,12 +83,12 @@ namespace IDN_Viewer
 		
 		public static byte[] LZ4Uncompress(byte[] buf)
 		{
-			int size = ((int)(buf[0] - 1)) * 16581375;
-			size += ((int)(buf[1] - 1)) * 65025;
-			size += ((int)(buf[2] - 1)) * 255;
-			size += ((int)(buf[3] - 1));
+			int size = (buf[0] - 1) * 16581375;
+			size += (buf[1] - 1) * 65025;
+			size += (buf[2] - 1) * 255;
+			size += buf[3] - 1;
 			byte[] bufuncompressed = new byte[size];
-			int bytesWritten = LZ4Codec.Decode64(buf, 4, buf.Length - 4, bufuncompressed, 0, size, true);
+			LZ4Codec.Decode64(buf, 4, buf.Length - 4, bufuncompressed, 0, size, true);
 			return bufuncompressed;
 		}
 
@@ -127,8 +127,7 @@ namespace IDN_Viewer
 			// PNG start
 			if (buf[0] == 137 && buf[1] == 80 && buf[2] == 78 && buf[3] == 71)
 			{
-				Stream si = null;
-				si = new MemoryStream(buf);
+				Stream si = new MemoryStream(buf);
 				_bmp = new Bitmap(si);
 				_width = _bmp.Width;
 				_height = _bmp.Height;
@@ -137,20 +136,17 @@ namespace IDN_Viewer
 			}
 			else
 			{
-				byte[] buffer = new byte[0];
-				buffer = buf;
-				
 				// Info about bitmap (1-10 byte)
-				int width = buffer[0] * 255 + buffer[1];
-				int height = buffer[2] * 255 + buffer[3];
+				int width = buf[0] * 255 + buf[1];
+				int height = buf[2] * 255 + buf[3];
 				
 				_width = width;
 				_height = height;
 				
 				// Number of colors in the palette
-				int cnumber = buffer[4] * 255 + buffer[5];
-				// Size doc in bytes
-				int filesize = buffer[6] * 255 * 255 * 255 + buffer[7] * 255 * 255 + buffer[8] * 255 + buffer[9];
+				int cnumber = buf[4] * 255 + buf[5];
+				// Number of runs
+				int runcount = buf[6] * 255 * 255 * 255 + buf[7] * 255 * 255 + buf[8] * 255 + buf[9];
 				
 				Bitmap bmp = new Bitmap(width, height);
 				System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits(new Rectangle( 0, 0, width, height ), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
@@ -171,7 +167,7 @@ namespace IDN_Viewer
 					
 					int repeatsMore = 0;
 					
-					int sign = 0;
+					int offset = 0;
 					
 					int n;
 					int bt;
@@ -181,9 +177,9 @@ namespace IDN_Viewer
 					int r;
 					int a;
 					
-					while (i < buffer.Length)
+					while (i < buf.Length)
 					{
-						bt = (int)buffer[i];
+						bt = buf[i];
 
 						if (fl == 1)
 						{
@@ -234,25 +230,25 @@ namespace IDN_Viewer
 								// Color,Print
 								color += bt;
 								
-								b = buffer[10 + color * 4];
+								a = buf[10 + color * 4];
 								
-								g = buffer[10 + color * 4 + 1];
+								r = buf[10 + color * 4 + 1];
 								
-								r = buffer[10 + color * 4 + 2];
+								g = buf[10 + color * 4 + 2];
 								
-								a = buffer[10 + color * 4 + 3];
+								b = buf[10 + color * 4 + 3];
 
 								for (n = 0; n < repeats; n++)
 								{
-									if (sign + 4 > width * height * 4)
+									if (offset + 4 > width * height * 4)
 									{
 										break;
 									}
 									
-									pPixel[sign++] = (byte)(a);
-									pPixel[sign++] = (byte)(r);
-									pPixel[sign++] = (byte)(g);
-									pPixel[sign++] = (byte)(b);
+									pPixel[offset++] = (byte)b;
+									pPixel[offset++] = (byte)g;
+									pPixel[offset++] = (byte)r;
+									pPixel[offset++] = (byte)a;
 								}
 
 								cc++;
