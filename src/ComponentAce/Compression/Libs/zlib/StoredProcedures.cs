@@ -20,15 +20,13 @@ namespace ComponentAce.Compression.Libs.zlib
 		{ 
 			// Encoding.Default is the server's ANSI code page; ByteArrayToString must use the same
 			// encoding so the bytes round-trip into the text column.
-			var _result = Encoding.Default.GetBytes(str);
-			return _result;
+			return Encoding.Default.GetBytes(str);
 		}
 		private static string ByteArrayToString(byte[] arr,long len)
         {
             // Only the first len bytes are decoded; the buffer may be larger than what was written
             // to it.
-            string s = Encoding.Default.GetString (arr, 0, (int)len);
-            return s;
+            return Encoding.Default.GetString (arr, 0, (int)len);
         }
 		
 		// quotes a (possibly multi-part) object or column name as delimited identifiers
@@ -59,7 +57,7 @@ namespace ComponentAce.Compression.Libs.zlib
 			int len;
 			// Read returning 0 signals end of stream; a short read still writes only the len bytes
 			// actually filled.
-			while ((len = input.Read(buffer, 0, 2000)) > 0)
+			while ((len = input.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				output.Write(buffer, 0, len);
 			}
